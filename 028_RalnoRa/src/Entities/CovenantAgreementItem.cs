@@ -117,9 +117,9 @@ namespace RalnoRa.Entities
             }
         }
 
-        public CovenantsAgreement Clone()
+        public CovenantAgreementItem Clone()
         {
-            return (CovenantsAgreement) this.MemberwiseClone();
+            return (CovenantAgreementItem) this.MemberwiseClone();
         }
     }
 }

@@ -73,5 +73,14 @@ namespace Enterprise.Tests.GC
                 Assert.Equal(2, Assert.Single(new CovenantsAgreementDebitViewModel().CovenantAgreements).PaymentMode);
             }
         }
+
+        /// <summary>An agreement's line is copied with its item and quantity.</summary>
+        [Fact]
+        public void AnAgreementsLineIsCopied()
+        {
+            object copy = new CovenantAgreementItem { ItemKeyId = "A", Quantity = 2 }.Clone();
+            var line = Assert.IsType<CovenantAgreementItem>(copy);
+            Assert.Equal(("A", 2m), (line.ItemKeyId, line.Quantity));
+        }
     }
 }
