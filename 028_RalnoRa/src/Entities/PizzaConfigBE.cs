@@ -74,9 +74,9 @@ namespace RalnoRa.Entities
 
         #region Clone Method
 
-        public BarPricesBE Clone()
+        public PizzaConfigBE Clone()
         {
-            return (BarPricesBE)this.MemberwiseClone();
+            return (PizzaConfigBE)this.MemberwiseClone();
         }
 
         #endregion

@@ -217,6 +217,15 @@ namespace Enterprise.Tests.XRest
             Assert.Equal("Item B (new)", related.Rows[0]["ItemDescription"].ToString());
         }
 
+        /// <summary>A pizza's rules are copied with its item and number of flavours.</summary>
+        [Fact]
+        public void PizzaRulesAreCopied()
+        {
+            object copy = new PizzaConfigBE { ItemKeyId = "A", NumberItems = 2 }.Clone();
+            var rules = Assert.IsType<PizzaConfigBE>(copy);
+            Assert.Equal(("A", 2), (rules.ItemKeyId, rules.NumberItems));
+        }
+
         [Fact]
         public void LastCashMovementOfACashier()
         {
