@@ -52,8 +52,7 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
-        /// Returns false on null or unparseable input without changing this instance. Description
-        /// is not copied back, so it keeps its current value after loading.
+        /// Returns false on null or unparseable input without changing this instance.
         /// </summary>
         public bool Deserialize(string objectString)
         {
@@ -71,6 +70,7 @@ namespace RalnoRa.Entities
                     RefreshDivider = strings.RefreshDivider;
                     DynamicReportDataGuid = strings.DynamicReportDataGuid;
                     GridLayout = strings.GridLayout;
+                    Description = strings.Description;
                     return true;
                 }
 

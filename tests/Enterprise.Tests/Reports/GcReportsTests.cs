@@ -719,6 +719,15 @@ namespace Enterprise.Tests.Reports
             Assert.Empty(new RalnoRa.Presenter.DynamicDashboardPresenter().GetEntityList());
         }
 
+        /// <summary>A report widget's settings saved with its description are read back with it.</summary>
+        [Fact]
+        public void AReportWidgetIsReadBackWithItsDescription()
+        {
+            var loaded = new ReportWidgetConfig();
+            Assert.True(loaded.Deserialize(new ReportWidgetConfig { Id = Guid.NewGuid(), Description = "Top customers" }.Serialize()));
+            Assert.Equal("Top customers", loaded.Description);
+        }
+
         public void Dispose()
         {
             try
