@@ -53,11 +53,12 @@ namespace RalnoRa.Entities
 		#region Constructors
 
 		/// <summary>
-		/// Nothing is set here, so every date stays at DateTime.MinValue and every number at zero
-		/// until a property is assigned.
+		/// No value is set here, so every date stays at DateTime.MinValue and every number at zero
+		/// until a property is assigned. The baseline for HasChanges is taken from these values.
 		/// </summary>
 		public FixedExpensesAndRevenues()
 		{
+			_initialHashCode = ComputeStateHash();
 		}
 
 		#endregion
@@ -452,11 +453,48 @@ namespace RalnoRa.Entities
 		{
 			// Equal hashes count as unchanged, so an edit that produces the same hash is not
 			// reported.
-			if (_initialHashCode != GetHashCode())
+			if (_initialHashCode != ComputeStateHash())
 			{ 
 				return true;
 			}
 			return false;
+		}
+
+		private int ComputeStateHash()
+		{
+			unchecked
+			{
+				int hash = 17;
+				hash = hash * 31 + _id;
+				hash = hash * 31 + _businessAccountId;
+				hash = hash * 31 + (_name == null ? 0 : _name.GetHashCode());
+				hash = hash * 31 + _creationDate.GetHashCode();
+				hash = hash * 31 + _paymentDate.GetHashCode();
+				hash = hash * 31 + _entityType;
+				hash = hash * 31 + (_entityKeyId == null ? 0 : _entityKeyId.GetHashCode());
+				hash = hash * 31 + _accountHeadingId;
+				hash = hash * 31 + _accountCategoryId;
+				hash = hash * 31 + _balanceType;
+				hash = hash * 31 + _amount.GetHashCode();
+				hash = hash * 31 + _currencyId;
+				hash = hash * 31 + _currencyRate.GetHashCode();
+				hash = hash * 31 + (_docReferences == null ? 0 : _docReferences.GetHashCode());
+				hash = hash * 31 + _documentTypeId;
+				hash = hash * 31 + _documentSerieId;
+				hash = hash * 31 + _documentNumber;
+				hash = hash * 31 + _isPending.GetHashCode();
+				hash = hash * 31 + _hasDocument.GetHashCode();
+				hash = hash * 31 + _isPaused.GetHashCode();
+				hash = hash * 31 + _isPeriodic.GetHashCode();
+				hash = hash * 31 + _lastMovementDate.GetHashCode();
+				hash = hash * 31 + _nextMovementDate.GetHashCode();
+				hash = hash * 31 + _recurrenceType;
+				hash = hash * 31 + _initialDate.GetHashCode();
+				hash = hash * 31 + _finalDate.GetHashCode();
+				hash = hash * 31 + _dailyValue;
+				hash = hash * 31 + _onEach;
+				return hash;
+			}
 		}
 
 		#endregion

@@ -130,6 +130,16 @@ namespace Enterprise.Tests.GC
             });
         }
 
+        /// <summary>A new fixed expense reports no change until its amount is set.</summary>
+        [Fact]
+        public void AFixedExpenseReportsOnlyTheChangeMadeToIt()
+        {
+            var movement = new FixedExpensesAndRevenues();
+            Assert.False(movement.HasChanges());
+            movement.Amount = 800m;
+            Assert.True(movement.HasChanges());
+        }
+
         [Fact]
         public void APointsPlanIsStoredInItsPlaceWithItsItem()
         {
