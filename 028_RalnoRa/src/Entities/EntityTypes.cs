@@ -27,9 +27,9 @@ namespace RalnoRa.Entities
 
         public EntityTypes()
         {
-            // Stores this object's hash code at construction. HasChanges compares the current hash
-            // code against it.
-            _initialHashCode = this.GetHashCode();
+            // Stores the hash of the fields at construction. HasChanges compares the current hash
+            // of the fields against it.
+            _initialHashCode = ComputeStateHash();
         }
 
         #region public properties
@@ -118,11 +118,27 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
             {
                 return true;
             }
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                hash = hash * 31 + _useConfig.GetHashCode();
+                hash = hash * 31 + (_prefix == null ? 0 : _prefix.GetHashCode());
+                hash = hash * 31 + _startingNumber;
+                hash = hash * 31 + _padding;
+                hash = hash * 31 + _sensitiveLevel;
+                return hash;
+            }
         }
         #endregion
     }

@@ -140,6 +140,16 @@ namespace Enterprise.Tests.GC
             Assert.True(movement.HasChanges());
         }
 
+        /// <summary>A new entity type reports no change until its prefix is set.</summary>
+        [Fact]
+        public void AnEntityTypeReportsOnlyTheChangeMadeToIt()
+        {
+            var type = new EntityTypes();
+            Assert.False(type.HasChanges());
+            type.Prefix = "VIP";
+            Assert.True(type.HasChanges());
+        }
+
         [Fact]
         public void APointsPlanIsStoredInItsPlaceWithItsItem()
         {
