@@ -68,6 +68,16 @@ namespace Enterprise.Tests.XRest
             Assert.Contains(errors, e => e.Contains("linhas negativas"));
         }
 
+        /// <summary>A negative line closed in the afternoon of the period's last day is among the export's negative lines.</summary>
+        [Fact]
+        public void NegativeLineClosedOnThePeriodsLastDayIsListed()
+        {
+            var day = new DateTime(2025, 3, 31);
+            AddLine(7, day.AddHours(15), "Agua", -1);
+            _db.Context.ExecuteCommand("UPDATE DocumentsBodys SET Total = -10;");
+            Assert.Equal(7, Assert.Single(new RalnoRa.Data.Document.SaftDocumentProvider(_db.Context).GetNegativeLines(new DateTime(2025, 3, 1), day)).Number);
+        }
+
         [Fact]
         public void OnlyAnInvoicingExportCountsAsTheDocumentsExported()
         {

@@ -61,7 +61,7 @@ namespace RalnoRa.Data.Document
 				        FROM documentsbodys 
 				        WHERE Total < 0 
 				           AND    closedate >= @p_startDate 
-				           AND    closedate <= @p_endDate;";
+				           AND    date(closedate) <= @p_endDate;";
 		        // The dates are sent as yyyy-MM-dd strings, so the time of day in startDate and
 		        // endDate is ignored.
 		        parameters[0] = _currentDb.CreateParameter("@p_startDate", startDate.ToString("yyyy-MM-dd"));
