@@ -168,8 +168,7 @@ namespace RalnoRa.Data
             else if (criteria.FinalSalesman != null)
                 conditions.Add(string.Format("Header.CreationUserId <= {0}", criteria.FinalSalesman));
 
-            // Sales zone conditions point at the entities join, which only the documents query
-            // has; with IsReceipt set these conditions have no table to resolve against.
+            // Sales zone conditions point at the entities join, which both queries have.
             if (criteria.InitialSalesZone != null && criteria.FinalSalesZone != null)
                 conditions.Add(string.Format("entities.SalesZoneId BETWEEN {0} AND {1}", criteria.InitialSalesZone, criteria.FinalSalesZone));
             else if (criteria.InitialSalesZone != null)
@@ -202,8 +201,8 @@ namespace RalnoRa.Data
 
             string queryFormat;
 
-            // Receipts come from ReceiptsHeaders; documents come from DocumentsHeaders joined to
-            // entities for the sales zone.
+            // Receipts come from ReceiptsHeaders, documents from DocumentsHeaders; both are joined
+            // to entities for the sales zone.
             if (criteria.IsReceipt)
             {
                 queryFormat = @"SELECT
@@ -214,6 +213,8 @@ namespace RalnoRa.Data
                             XConfigDocumentsTypes on  Header.DocumentTypeId = XConfigDocumentsTypes.Id 
                         left join 
                             XConfigDocumentsSeries on Header.SerieId = XConfigDocumentsSeries.Id
+                        left join 
+                            entities on Header.entitykeyid = Entities.keyid 
                         {1}
                         ORDER BY Header.Id;";
             }

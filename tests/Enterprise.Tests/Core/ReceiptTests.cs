@@ -245,5 +245,26 @@ namespace Enterprise.Tests.Core
             Assert.Empty(receipts.GetAll(new DocumentSelectionCriteria(), false));
             Assert.False(receipts.Delete(new ReceiptHeaderBE()));
         }
+
+        /// <summary>On MariaDB, receipts picked by their customer's sales zone are the receipts of that zone's customers.</summary>
+        [Fact]
+        public void ReceiptsArePickedByTheirCustomersSalesZone()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            DbUniversal sqlite = _db.Context;
+            try
+            {
+                using (var maria = new SalesDatabase(DatabaseType.MySql))
+                {
+                    maria.Context.ExecuteCommand("UPDATE Entities SET SalesZoneId = 3 WHERE KeyId = 'C1'; INSERT INTO ReceiptsHeaders (DocumentTypeId, SerieId, Number, CreationDate, CreationUserId, EntityKeyId) VALUES (1, 1, 1, NOW(), 1, 'C1');");
+                    Assert.Single(maria.Context.GetAllHeaderIds(new DocumentSelectionCriteria { IsReceipt = true, InitialSalesZone = 3, FinalSalesZone = 3 }));
+                }
+            }
+            finally
+            {
+                Db.CurrentDatabase = sqlite;
+            }
+        }
     }
 }
