@@ -368,9 +368,9 @@ namespace RalnoRa.Data
 
 
 		/// <summary>
-		/// Only the MySQL path uses documentTypeId, serieId and entityKeyId. The SQLite path calls
-		/// the three-argument overload with filterDate set to true, so on SQLite the result is
-		/// filtered by date only.
+		/// The MySQL path filters in its query. The SQLite path calls the three-argument overload
+		/// with filterDate set to true and keeps the headers that match documentTypeId, serieId and
+		/// entityKeyId, each left out as in MySQL (0 or less, or an empty key, means any).
 		/// </summary>
 		public List<DocumentHeaderBE> GetAllHeaders(DateTime initialDate, DateTime finalDate, int documentTypeId, int serieId, string entityKeyId)
 		{
@@ -381,7 +381,7 @@ namespace RalnoRa.Data
 					case DbTypes.MYSQL:
 						return this._mySql.GetAllHeaders(initialDate,finalDate, documentTypeId, serieId, entityKeyId);
 					case DbTypes.SQLITE:
-						return this._sqlite.GetAllHeaders(initialDate, finalDate, true);
+						return this._sqlite.GetAllHeaders(initialDate, finalDate, true)?.FindAll(h => (documentTypeId <= 0 || h.DocumentTypeId == documentTypeId) && (serieId <= 0 || h.SerieId == serieId) && (string.IsNullOrEmpty(entityKeyId) || h.EntityKeyId == entityKeyId));
 					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
 					case DbTypes.POSTGRES:

@@ -253,6 +253,19 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// The day's documents asked for by customer (the POS's document copy, 036 CopyDocUI): of a
+        /// document of C1's and one of another customer's, only C1's is given.
+        /// </summary>
+        [Fact]
+        public void DaysHeadersAskedForByCustomerAreOnlyThatCustomers()
+        {
+            foreach (string customer in new[] { "C1", "C2" })
+                new SalesDocumentProvider(_db.Context).DocumentHeaderInsert(new DocumentHeaderBE { Guid = Guid.NewGuid(), DocumentTypeId = 1, InvoiceType = "FT", DocumentKeyId = "FT", SerieId = 1, Number = customer == "C1" ? 1 : 2,
+                    EntityKeyId = customer, EntityDescription = customer, CreationDate = DateTime.Now, CloseDate = DateTime.Now, OsDate = DateTime.Now, CurrencyId = 1, CurrencyRate = 1, ATCUD = "0" }, "DocumentsHeaders");
+            Assert.Equal(new[] { "C1" }, new RalnoRa.Data.Providers.DocumentHeaderProvider(_db.Context).GetAllHeaders(DateTime.Today, DateTime.Today, 0, 0, "C1").Select(h => h.EntityKeyId));
+        }
+
+        /// <summary>
         /// On SQLite, a part of a save that is undone (a nested rollback) and the save's own commit
         /// after it leave the next save able to be undone: a change made in the next transaction and
         /// rolled back is gone.
