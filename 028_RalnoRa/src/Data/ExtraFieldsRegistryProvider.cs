@@ -514,9 +514,7 @@ namespace RalnoRa.Data
 
         public bool Exists(int Id)
         {
-            String sql = "SELECT Id, Label, Status, AllDay, EventType, ResourceId, Subject, Location, EndTime, " +
-                        "StartTime, Description, ReminderInfo, RecurrenceInfo FROM appointment WHERE Id = " +
-                        "@p_id;";
+            String sql = "SELECT Id FROM " + QuoteIdentifier(_tableName) + " WHERE Id = @p_id;";
 
             try
             {
@@ -527,10 +525,10 @@ namespace RalnoRa.Data
                 DataRow dr = _currentDb.GetDataRow(sql, dbParams);
                 if (dr != null)
                 {
-                    return false;
+                    return true;
                 }
 
-                return true;
+                return false;
             }
             catch (Exception ex)
             {

@@ -66,5 +66,19 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>A customer's extra table row is found by its Id, and an Id without a row is not.</summary>
+        [Fact]
+        public void AnExtraTablesRowExistsByItsId()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (new SalesDatabase(DatabaseType.MySql))
+            {
+                Db.CurrentDatabase.ExecuteCommand("CREATE TABLE Warranty_Entity_extrafields (Id INT, Entity_KeyId VARCHAR(25), Months INT); INSERT INTO Warranty_Entity_extrafields VALUES (1, 'C1', 24)");
+                var rows = new ExtraFieldsRegistryProvider("Warranty_Entity_extrafields", new System.Collections.Generic.List<string> { "Entity_KeyId" });
+                Assert.Equal(new[] { true, false }, new[] { rows.Exists(1), rows.Exists(2) });
+            }
+        }
     }
 }
