@@ -123,8 +123,20 @@ namespace RalnoRa.Data
         {
             try
             {
-                // This only rebinds the local parameter, so the caller's object is not filled in.
-                directDebit = Get(directDebit.EndToEndId);
+                // The stored values are copied into the caller's object; it is left as it is when no row matches.
+                CustomerDirectDebit stored = Get(directDebit.EndToEndId);
+                if (stored != null)
+                {
+                    directDebit.Description = stored.Description;
+                    directDebit.MandateId = stored.MandateId;
+                    directDebit.ExtraReference = stored.ExtraReference;
+                    directDebit.DateOfSignature = stored.DateOfSignature;
+                    directDebit.EntityKeyId = stored.EntityKeyId;
+                    directDebit.BusinessAccountId = stored.BusinessAccountId;
+                    directDebit.EntityBankAccountId = stored.EntityBankAccountId;
+                    directDebit.Status = stored.Status;
+                    directDebit.FrstStatus = stored.FrstStatus;
+                }
             }
             catch (Exception ex)
             {

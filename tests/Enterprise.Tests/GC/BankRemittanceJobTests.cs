@@ -83,5 +83,20 @@ namespace Enterprise.Tests.GC
                 Directory.Delete(folder, true);
             }
         }
+
+        /// <summary>A customer's mandate asked for by its end-to-end id alone is filled with its stored values.</summary>
+        [Fact]
+        public void AMandateIsFilledFromItsEndToEndId()
+        {
+            using (var database = new SalesDatabase())
+            {
+                var mandates = new CustomerDirectDebitProvider(database.Context);
+                var mandate = new CustomerDirectDebit { MandateId = "MANDATE-1", EntityKeyId = "C1", EntityBankAccountId = 2, Status = DirectDebitStatus.Active };
+                mandates.Save(mandate, true);
+                var asked = new CustomerDirectDebit { EndToEndId = mandate.EndToEndId };
+                mandates.Fill(asked);
+                Assert.Equal(new object[] { "MANDATE-1", "C1", 2, DirectDebitStatus.Active }, new object[] { asked.MandateId, asked.EntityKeyId, asked.EntityBankAccountId, asked.Status });
+            }
+        }
     }
 }
