@@ -632,8 +632,8 @@ namespace RalnoRa.Data
 
                 DataRow dr = _currentDb.GetDataRow(cmdString, dbParam);
                 if (dr != null)
-                    return false;
-                return true;
+                    return true;
+                return false;
 
             }
             catch (Exception ex)
