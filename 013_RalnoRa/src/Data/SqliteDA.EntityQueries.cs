@@ -439,17 +439,19 @@ namespace RalnoRa.Data
 
         public int CashRegAddDelete(CashRegAddBE item)
         {
-            SqliteParameter[] pars = new SqliteParameter[1];
-            // The match is on the document number only, so all movements sharing that number are
-            // deleted across terminals. The return value is the count reported by ExecuteCommand.
+            SqliteParameter[] pars = new SqliteParameter[3];
+            // The movement is matched as the update matches it (drawer number, terminal and
+            // movement type). The return value is the count reported by ExecuteCommand.
             string sql =
             @"Delete from CXMov
                 Where
-                    CXMovNDOCCX = @p_ndoc;";
+                    CXMovNDOCCX = @p_ndoc and CXMovTerminal = @p_terminal and CXMovTypeID = @p_typeid;";
 
             try
             {
                 pars[0] = new SqliteParameter("@p_ndoc", item.MovNDOCCX);
+                pars[1] = new SqliteParameter("@p_terminal", item.MovTerminal);
+                pars[2] = new SqliteParameter("@p_typeid", item.MovType);
 
                 return this.ExecuteCommand(sql, pars);
             }
@@ -597,8 +599,8 @@ namespace RalnoRa.Data
         public int CashRegAddUpdate(CashRegAddBE item)
         {
             SqliteParameter[] pars = new SqliteParameter[12];
-            // The WHERE clause matches on CXMovNDOCCX alone, so every movement with that number is
-            // rewritten, whatever its terminal.
+            // The table has no row id: the movement is the one of this drawer number, terminal and
+            // movement type, so the other movements of the session and of other terminals stay.
             string sql =
             @"Update CXMov
                 Set 
@@ -613,7 +615,7 @@ namespace RalnoRa.Data
                     PaymentId = @p_paymentid,
                     Shift = @p_shift
                 Where 
-                    CXMovNDOCCX = @p_ndoc;";
+                    CXMovNDOCCX = @p_ndoc and CXMovTerminal = @p_terminal and CXMovTypeID = @p_typeid;";
 
             try
             {

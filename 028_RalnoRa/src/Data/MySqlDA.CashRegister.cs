@@ -189,8 +189,8 @@ namespace RalnoRa.Data
         public int CashRegAddUpdate(CashRegAddBE item)
         {
             MySqlParameter[] pars = new MySqlParameter[12];
-            // The WHERE clause matches on CXMovNDOCCX alone, so every movement with that number is
-            // rewritten, whatever its terminal.
+            // The table has no row id: the movement is the one of this drawer number, terminal and
+            // movement type, so the other movements of the session and of other terminals stay.
             string sql =
             @"Update CXMov
                 Set 
@@ -205,7 +205,7 @@ namespace RalnoRa.Data
                     PaymentId = @p_paymentid,
                     Shift = @p_shift
                 Where 
-                    CXMovNDOCCX = @p_ndoc;";
+                    CXMovNDOCCX = @p_ndoc and CXMovTerminal = @p_terminal and CXMovTypeID = @p_typeid;";
 
             try
             {
@@ -233,17 +233,19 @@ namespace RalnoRa.Data
 
         public int CashRegAddDelete(CashRegAddBE item)
         {
-            MySqlParameter[] pars = new MySqlParameter[1];
-            // The match is on the document number only, so all movements sharing that number are
-            // deleted across terminals. The return value is the count reported by ExecuteCommand.
+            MySqlParameter[] pars = new MySqlParameter[3];
+            // The movement is matched as the update matches it (drawer number, terminal and
+            // movement type). The return value is the count reported by ExecuteCommand.
             string sql =
             @"Delete from CXMov
                 Where
-                    CXMovNDOCCX = @p_ndoc;";
+                    CXMovNDOCCX = @p_ndoc and CXMovTerminal = @p_terminal and CXMovTypeID = @p_typeid;";
 
             try
             {
                 pars[0] = new MySqlParameter("@p_ndoc", item.MovNDOCCX);
+                pars[1] = new MySqlParameter("@p_terminal", item.MovTerminal);
+                pars[2] = new MySqlParameter("@p_typeid", item.MovType);
 
                 return this.ExecuteCommand(sql, pars);
             }

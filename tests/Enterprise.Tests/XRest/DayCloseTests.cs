@@ -233,6 +233,25 @@ namespace Enterprise.Tests.XRest
             Assert.Empty(new DayCloseManager(_db.Context).GetDrawerAccesses(_session, TipoFecho.CDIATERMINAL, 2).Rows.Cast<DataRow>());
         }
 
+        /// <summary>
+        /// Drawer 5 of terminal 1 opened with 100.00 and given 20.00, drawer 5 of terminal 2 opened with
+        /// 50.00: the 20.00 changed to 30.00 and then deleted leaves both openings as they were.
+        /// </summary>
+        [Fact]
+        public void DrawerMovementChangedOrDeletedLeavesTheOtherMovementsOfItsNumber()
+        {
+            CashRegAddBE Movement(int terminal, int type, double value) => new CashRegAddBE { MovNDOCCX = 5, MovTerminal = terminal, MovType = type, MovValue = value,
+                Date = _session, Time = "2026-03-10 10:00:00", MovUser = 1, MovObs = string.Empty, PaymentId = 1, Shift = 1, CurrencyId = 1, CurrencyRate = 1 };
+            _db.Context.CashRegAddInsert(Movement(1, 1, 100));
+            _db.Context.CashRegAddInsert(Movement(1, 2, 20));
+            _db.Context.CashRegAddInsert(Movement(2, 1, 50));
+
+            Assert.Equal(1, _db.Context.CashRegAddUpdate(Movement(1, 2, 30)));
+            Assert.Equal(new[] { 130d, 50d }, new[] { _db.Context.GetCXMovements(1, 5), _db.Context.GetCXMovements(2, 5) });
+            Assert.Equal(1, _db.Context.CashRegAddDelete(Movement(1, 2, 30)));
+            Assert.Equal(new[] { 100d, 50d }, new[] { _db.Context.GetCXMovements(1, 5), _db.Context.GetCXMovements(2, 5) });
+        }
+
         [Fact]
         public void SumsTableCarriesTheCloseTotals()
         {
