@@ -136,5 +136,23 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// The calendar's CRM category colours (SchedulerViewModel.SaveSchedulerSettings): a list that cannot be stored
+        /// (two colours for one calendar label) is refused and the colours stored before stay (SQLite, and MariaDB).
+        /// </summary>
+        [Fact]
+        public void CategoryColoursThatCannotBeStoredLeaveTheStoredOnes()
+        {
+            using (var database = new SalesDatabase())
+            database.CheckAlsoOnMariaDb(name =>
+            {
+                var colours = new RalnoRa.Data.Providers.SchedulerCrmProvider(database.Context);
+                Assert.True(colours.Save(new[] { new SchedulerCrmCategoriesBE { SchedulerId = 1, Color = "#FF0000", DisplayName = "Visita", CrmId = 1 } }.ToList()));
+                Assert.False(colours.Save(new[] { new SchedulerCrmCategoriesBE { SchedulerId = 1, Color = "#00FF00", DisplayName = "Chamada" },
+                    new SchedulerCrmCategoriesBE { SchedulerId = 1, Color = "#0000FF", DisplayName = "Email" } }.ToList()));
+                Assert.Equal("Visita", Assert.Single(colours.GetAll<SchedulerCrmCategoriesBE>()).DisplayName);
+            });
+        }
     }
 }

@@ -71,15 +71,19 @@ namespace RalnoRa.Data.Providers
 
         /// <summary>
         /// Replaces the whole table with the list: every existing row is deleted first, so an empty
-        /// list clears it. Returns false on an unmapped type or a failed insert.
+        /// list clears it. Returns false on an unmapped type, a failed delete or a failed insert;
+        /// the delete and the inserts run in one transaction, so then the old rows stay.
         /// </summary>
         public bool Save<T>(List<T> list) where T : SchedulerCrmBE
         {
+            _currentDb.StartTransaction();
             //First delete existing
-            Delete<T>();
+            if (!Delete<T>())
+            {
+                _currentDb.RollbackTransaction();
+                return false;
+            }
 
-            // The delete has already run at this point and its result is ignored, so a failed
-            // insert leaves the table without the old rows.
             string table;
             if (GetTable(typeof(T), out table))
             {
@@ -101,17 +105,23 @@ namespace RalnoRa.Data.Providers
                             );
                     }
 
-                    _currentDb.ExecuteCommand(sql.ToString());
+                    if (sql.Length > 0)
+                        _currentDb.ExecuteCommand(sql.ToString());
                 }
                 catch (Exception ex)
                 {
                     Log.Write(ex);
+                    _currentDb.RollbackTransaction();
                     return false;
                 }
             }
             else
+            {
+                _currentDb.RollbackTransaction();
                 return false;
+            }
 
+            _currentDb.CommitTransaction();
             return true;
         }
 
