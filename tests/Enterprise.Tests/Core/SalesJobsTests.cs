@@ -266,6 +266,25 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// A stored document given another of its customer's addresses keeps that address when its header is
+        /// written again, as an edited or suspended document is (SQLite and MariaDB).
+        /// </summary>
+        [Fact]
+        public void HeaderWrittenAgainKeepsTheAddressItWasGiven()
+        {
+            _db.CheckAlsoOnMariaDb(database =>
+            {
+                var headers = new RalnoRa.Data.Providers.DocumentHeaderProvider(Db.CurrentDatabase);
+                var header = new DocumentHeaderBE { Guid = Guid.NewGuid(), DocumentTypeId = 2, InvoiceType = "FS", DocumentKeyId = "FS", SerieId = 1, Number = 1, Terminal = 1,
+                    CloseUserId = 1, CreationUserId = 1, CreationDate = DateTime.Today, CloseDate = DateTime.Today, EntityKeyId = "C1", CurrencyId = 1, CurrencyRate = 1, EntityAddressId = 1 };
+                headers.Insert(header, "DocumentsHeaders");
+                header.EntityAddressId = 2;
+                Assert.Equal(1, headers.Update(header, "DocumentsHeaders"));
+                Assert.Equal(2, headers.Get(header.Guid, "DocumentsHeaders").EntityAddressId);
+            });
+        }
+
+        /// <summary>
         /// On SQLite, a part of a save that is undone (a nested rollback) and the save's own commit
         /// after it leave the next save able to be undone: a change made in the next transaction and
         /// rolled back is gone.
