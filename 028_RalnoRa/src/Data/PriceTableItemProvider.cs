@@ -117,6 +117,7 @@ namespace RalnoRa.Data
                 model.IsTaxIncludedPrice = DbUtil.GetBoolean(dr["IsTaxIncludedPrice"]);
                 
                 // Unlike the key columns, these fall back to 0 when the value cannot be parsed.
+                model.PercentageReference = StringUtils.StringToDecimalIgnoreErrors(dr["PercentageReference"], 0);
                 model.Discounts = new CommonStructures.DiscountPercentage()
                 {
                     Percentage1 = StringUtils.StringToDecimalIgnoreErrors(dr["DiscountPercentage1"], 0),

@@ -47,5 +47,18 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>A table's line stored with a percentage reference of 5 is read back with it, as the screen loads the table's lines.</summary>
+        [Fact]
+        public void ALinesPercentageReferenceIsReadBack()
+        {
+            using (var database = new SalesDatabase())
+            {
+                new RalnoRa.Data.PriceTableItemProvider(database.Context).Save(new PriceTableItem { PriceLineId = 6, ItemKeyId = "A", PercentageReference = 5m }, true);
+                var table = new PriceTable { Id = 6 };
+                new PriceTableManager(database.Context).LoadPriceTableItems(table);
+                Assert.Equal(5m, Assert.Single(table.Items.Values).PercentageReference);
+            }
+        }
     }
 }
