@@ -260,8 +260,12 @@ namespace RalnoRa.Data
         {
             try
             {
-                ExecuteCommand("create database "					 + QuoteIdentifier(databaseName) + ";");
-                ExecuteCommand("use database "						 + QuoteIdentifier(databaseName) + ";");
+                // SQLite has no CREATE DATABASE or USE: a database is a file, made when a connection
+                // opens it, so this object's connection is moved to the file of that name.
+                if (_connection != null)
+                    _connection.Close();
+                _database = databaseName;
+                Open();
             }
             catch (Exception ex)
             {

@@ -71,6 +71,22 @@ namespace Enterprise.Tests.Core
             Assert.True(File.Exists(IniFile.DbName));
         }
 
+        /// <summary>A SQLite database asked for by name (CreateDatabase) is the file of that name, and the connection works on it.</summary>
+        [Fact]
+        public void SqliteDatabaseCreatedByNameIsItsFileAndIsWorkedOn()
+        {
+            var sqlite = new SqliteDA("first.db", null);
+            sqlite.Open();
+            sqlite.CreateDatabase("second.db");
+            sqlite.ExecuteCommand("CREATE TABLE Notes (Id INT);");
+            sqlite.Close();
+
+            var second = new SqliteDA(Path.Combine(_folder, "second.db"), null);
+            second.Open();
+            Assert.True(second.TableExists("Notes"));
+            second.Close();
+        }
+
         [Fact]
         public void OlderSqliteFileGetsTheMissingTablesAndColumnsAndKeepsItsRows()
         {
