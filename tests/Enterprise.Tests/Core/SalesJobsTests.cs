@@ -266,11 +266,11 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
-        /// A stored document given another of its customer's addresses keeps that address when its header is
+        /// A stored document given another of its customer's addresses and a note keeps them when its header is
         /// written again, as an edited or suspended document is (SQLite and MariaDB).
         /// </summary>
         [Fact]
-        public void HeaderWrittenAgainKeepsTheAddressItWasGiven()
+        public void HeaderWrittenAgainKeepsTheAddressAndNoteItWasGiven()
         {
             _db.CheckAlsoOnMariaDb(database =>
             {
@@ -279,8 +279,10 @@ namespace Enterprise.Tests.Core
                     CloseUserId = 1, CreationUserId = 1, CreationDate = DateTime.Today, CloseDate = DateTime.Today, EntityKeyId = "C1", CurrencyId = 1, CurrencyRate = 1, EntityAddressId = 1 };
                 headers.Insert(header, "DocumentsHeaders");
                 header.EntityAddressId = 2;
+                header.Obs = "Entregar de manhã";
                 Assert.Equal(1, headers.Update(header, "DocumentsHeaders"));
-                Assert.Equal(2, headers.Get(header.Guid, "DocumentsHeaders").EntityAddressId);
+                DocumentHeaderBE stored = headers.Get(header.Guid, "DocumentsHeaders");
+                Assert.Equal(new object[] { 2, "Entregar de manhã" }, new object[] { stored.EntityAddressId, stored.Obs });
             });
         }
 
