@@ -203,7 +203,9 @@ namespace RalnoRa.Data
                     CXMovObs = @p_obs,
                     CXMovValue = @p_value,
                     PaymentId = @p_paymentid,
-                    Shift = @p_shift
+                    Shift = @p_shift,
+                    CurrencyId = @p_currencyId,
+                    CurrencyRate = @p_currencyRate
                 Where 
                     CXMovNDOCCX = @p_ndoc and CXMovTerminal = @p_terminal and CXMovTypeID = @p_typeid;";
 

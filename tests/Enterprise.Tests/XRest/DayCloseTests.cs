@@ -235,7 +235,7 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// Drawer 5 of terminal 1 opened with 100.00 and given 20.00, drawer 5 of terminal 2 opened with
-        /// 50.00: the 20.00 changed to 30.00 and then deleted leaves both openings as they were.
+        /// 50.00: the 20.00 changed to 30.00 in currency 2 (which it keeps) and then deleted leaves both openings as they were.
         /// </summary>
         [Fact]
         public void DrawerMovementChangedOrDeletedLeavesTheOtherMovementsOfItsNumber()
@@ -246,8 +246,11 @@ namespace Enterprise.Tests.XRest
             _db.Context.CashRegAddInsert(Movement(1, 2, 20));
             _db.Context.CashRegAddInsert(Movement(2, 1, 50));
 
-            Assert.Equal(1, _db.Context.CashRegAddUpdate(Movement(1, 2, 30)));
+            CashRegAddBE changed = Movement(1, 2, 30);
+            changed.CurrencyId = 2;
+            Assert.Equal(1, _db.Context.CashRegAddUpdate(changed));
             Assert.Equal(new[] { 130d, 50d }, new[] { _db.Context.GetCXMovements(1, 5), _db.Context.GetCXMovements(2, 5) });
+            Assert.Equal(2, Convert.ToInt32(_db.Context.ExecuteScalarCommand("SELECT CurrencyId FROM CXMov WHERE CXMovTypeID = 2;")));
             Assert.Equal(1, _db.Context.CashRegAddDelete(Movement(1, 2, 30)));
             Assert.Equal(new[] { 100d, 50d }, new[] { _db.Context.GetCXMovements(1, 5), _db.Context.GetCXMovements(2, 5) });
         }
