@@ -303,7 +303,7 @@ namespace XRest
             {
                 var db = new EntityProvider();
                 // If the lookup throws, the starting customer is cleared rather than keeping a
-                // stale one. The totals are then computed without the due part.
+                // stale one.
                 currentCustomerIni = db.Get(customerEntryIni.Text);
             }
             catch
@@ -455,15 +455,9 @@ namespace XRest
                 sDueTotal += $" and date(DueDate) < date('{myDate2}')";
 
                 decimal DueTotal = 0.00m;
-                // The due total is only queried once a starting customer has been resolved, either
-                // by typing or by the chooser. Otherwise it stays 0.00 and the report totals carry
-                // only the not-due part.
-                if (currentCustomerIni != null)
-                {
-                    var dr = Db.CurrentDatabase.GetDataRow(sDueTotal);
-                    StringUtils.TryGetDecimal(dr[0].ToString(), out DueTotal);
-                    DueTotal = Math.Round(DueTotal, 2, MidpointRounding.AwayFromZero);
-                }
+                var dr = Db.CurrentDatabase.GetDataRow(sDueTotal);
+                StringUtils.TryGetDecimal(dr[0].ToString(), out DueTotal);
+                DueTotal = Math.Round(DueTotal, 2, MidpointRounding.AwayFromZero);
 
                 string sNotDueTotal = "select  sum(ROUND(CASE WHEN XConfigDocumentsTypes.CheckingAccountFlow = 1 THEN DueValue WHEN XConfigDocumentsTypes.CheckingAccountFlow = 2 THEN (DueValue * - 1) ELSE 0.000000 END,2)) " +
                     "FROM Entities, XConfigDocumentsTypes, (select DueValue,EntityKeyId,DueDate,DocumentTypeId from DocumentsHeaders UNION ALL select DueValue,EntityKeyId,DueDate,DocumentTypeId from DocHeadersManual) as Documents " +

@@ -153,5 +153,27 @@ namespace Enterprise.Tests.XRest
             Assert.True(view.Visible);
             parent.Destroy();
         }
+
+        /// <summary>
+        /// The liquidation warning (LIQWARN) over customers 0 to 5, the last one chosen and no first customer looked up
+        /// (the key 0 it opens with): its total is what the range owes, the 12.30 of customer 5's invoice due five days ago.
+        /// </summary>
+        [Fact]
+        public void LiquidationWarningTotalCoversTheRangeWithNoFirstCustomerLookedUp()
+        {
+            new EntityProvider(_database.Context).Save(new Entity { KeyId = "5", Name = "Ana Lima" }, true);
+            _database.Context.ExecuteCommand("INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, CheckingAccountFlow, InvoiceType) VALUES (901, 'TS', 'Sale', 0, 1, 1, 'FT');");
+            _database.Context.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, DueDate, Total, DueValue, EntityKeyId, EntityDescription) " +
+                "VALUES (@guid, 901, 1, 1, @date, @date, @due, 12.30, 12.30, '5', 'Ana Lima');",
+                _database.Context.CreateParameter("@guid", Guid.NewGuid().ToString()), _database.Context.CreateParameter("@date", DateTime.Today.AddDays(-20)),
+                _database.Context.CreateParameter("@due", DateTime.Today.AddDays(-5)));
+
+            var warning = new LiquidationWarningDG(new Gtk.Window("POS"), true);
+            ((XDctrDateCalendarWT)typeof(LiquidationWarningDG).GetField("_DCBInitialDate", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(warning)).Value = DateTime.Today.AddDays(-30);
+            Type(warning, "customerEntryFin", "5");
+
+            Assert.Equal(12.30m, decimal.Parse(((Gtk.Label)typeof(LiquidationWarningDG).GetField("lbTotalValue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(warning)).Text));
+            warning.Destroy();
+        }
     }
 }
