@@ -1145,9 +1145,10 @@ namespace XRest
             {
                 if (cc.Type.Equals("C")) //Credito
                 {
-                    // Movements after finalDate still move the running balance, but are left out
-                    // of the period totals. A default finalDate counts every movement.
-                    if (finalDate == default(DateTime) || cc.RegisterDate <= finalDate)
+                    // Movements before inicialDate or after finalDate still move the running
+                    // balance, but are left out of the period totals. A default date leaves that
+                    // end of the period open.
+                    if ((finalDate == default(DateTime) || cc.RegisterDate <= finalDate) && cc.RegisterDate >= inicialDate)
                     {
                         totalMovementCredit += cc.Total;
                     }
@@ -1178,7 +1179,7 @@ namespace XRest
                 }
                 else if (cc.Type.Equals("D")) //Debito
                 {
-                    if (finalDate == default(DateTime) || cc.RegisterDate <= finalDate)
+                    if ((finalDate == default(DateTime) || cc.RegisterDate <= finalDate) && cc.RegisterDate >= inicialDate)
                     {
                         totalMovementDebt += cc.Total;
                     }
@@ -1448,12 +1449,11 @@ namespace XRest
             string KeyId = customer.KeyId;
             int viewMode = 0;
 
-            List<CheckingAccountCustomersBE> ClientCCList = GetCustomerCCList(KeyId, viewMode);
+            List<CheckingAccountCustomersBE> ClientCCList = GetCustomerCCList(KeyId, viewMode, InicialDate, FinalDate);
             if (ClientCCList != null)
             {
-                // Filters a list that was already cut to the period, which here is unbounded
-                // because no dates are passed. This drops the carried-forward row, whose
-                // RegisterDate is default.
+                // Filters a list that was already cut to the period. This drops the
+                // carried-forward row, whose RegisterDate is default.
                 ClientCCList = ClientCCList.Where(x => x.RegisterDate >= InicialDate && x.RegisterDate <= FinalDate).ToList();
             }
 

@@ -175,5 +175,28 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(12.30m, decimal.Parse(((Gtk.Label)typeof(LiquidationWarningDG).GetField("lbTotalValue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(warning)).Text));
             warning.Destroy();
         }
+
+        /// <summary>
+        /// Customer C1's statement for April (ManualCACustomerUI, the movements it prints), after an invoice of 100.00 and
+        /// a payment of 40.00 in March and an invoice of 30.00 in April: March is carried forward as owing 60.00, and the
+        /// period's totals are April's, 30.00 debited and nothing credited.
+        /// </summary>
+        [Fact]
+        public void CustomerStatementOfAMonthTotalsOnlyThatMonthsMovements()
+        {
+            var account = new CheckingAccountCustomerProvider(_database.Context);
+            account.Save(new CheckingAccountCustomersBE { CustomerKeyId = "C1", CustomerName = "Customer", RegisterDate = new DateTime(2024, 3, 10), ExpirationDate = new DateTime(2024, 3, 10), SerieId = 1, DocNumber = 1, DocumentTypeId = 1, Description = "FT 1", Total = 100m, Type = "D", CurrencyId = 1, CurrencyRate = 1 }, true);
+            account.Save(new CheckingAccountCustomersBE { CustomerKeyId = "C1", CustomerName = "Customer", RegisterDate = new DateTime(2024, 3, 20), ExpirationDate = new DateTime(2024, 3, 20), SerieId = 1, DocNumber = 1, DocumentTypeId = 2, Description = "RE 1", Total = 40m, Type = "C", CurrencyId = 1, CurrencyRate = 1 }, true);
+            account.Save(new CheckingAccountCustomersBE { CustomerKeyId = "C1", CustomerName = "Customer", RegisterDate = new DateTime(2024, 4, 10), ExpirationDate = new DateTime(2024, 4, 10), SerieId = 1, DocNumber = 2, DocumentTypeId = 1, Description = "FT 2", Total = 30m, Type = "D", CurrencyId = 1, CurrencyRate = 1 }, true);
+
+            var statement = (System.Collections.Generic.List<CheckingAccountCustomersBE>)typeof(ManualCACustomerUI)
+                .GetMethod("GetCustomerCCList", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(string), typeof(int), typeof(DateTime), typeof(DateTime) }, null)
+                .Invoke(null, new object[] { "C1", 0, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30) });
+
+            Assert.Equal(2, statement.Count);
+            Assert.Equal(60m, statement[0].BalanceDebt);
+            Assert.Equal(30m, statement[1].TotalMovementDebt);
+            Assert.Equal(0m, statement[1].TotalMovementCredit);
+        }
     }
 }
