@@ -45,8 +45,8 @@ namespace XRest.LR_Business
 
             var safeClient = new SafeManager();
 
-            // An account that is not set up (no token) ends the engine with a warning, but the
-            // method still goes on to open the preview.
+            // An account that is not set up (no token) ends the engine with a warning; nothing is
+            // shown or signed.
             if (safeClient.ValidateAccount() == SafeAccountStatus.NoAccount)
             {
                 var result = new InvoiceValidationResult
@@ -57,6 +57,8 @@ namespace XRest.LR_Business
                 };
 
                 _engine.ExitWithResult(result);
+                DeletePreview(tmpDoc);
+                return;
             }
 
             try
