@@ -44,14 +44,18 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 foreach (DocumentBodyBE docB in _invoiceDetails.InvoiceDetails)
                 {
                     // Lines that match on item key (case-insensitive), attribute code and Guid are
-                    // merged by adding their quantities. Merging changes the Quantity of the first
-                    // line in place.
+                    // merged into the first by adding their quantities, and its totals are worked
+                    // out again. The invoice keeps only the merged lines.
                     DocumentBodyBE elem = attributesDocD.Find(delegate(DocumentBodyBE x) { return x.ItemKeyId.Equals(docB.ItemKeyId, StringComparison.InvariantCultureIgnoreCase) && x.AttributesCode == docB.AttributesCode && x.Guid == docB.Guid; });
                     if (elem == null)
                         attributesDocD.Add(docB);
                     else
+                    {
                         elem.Quantity += docB.Quantity;
+                        new RalnoRa.Business.DocumentBodyBO(_properties.DbContext).CalculateBody(elem, true);
+                    }
                 }
+                _invoiceDetails.InvoiceDetails = attributesDocD;
                 AttributesRequestUI AttributesSelect = new AttributesRequestUI(WidgetUtil.GetActiveWindow(), attributesDocD, _properties.Board.Id, _properties.User.Id, _properties.DocumentType, false);
                 ResponseType resultSel = ResponseType.Accept;
                 // When the dialog has nothing to show, the result counts as accepted.
