@@ -18,7 +18,7 @@ namespace Enterprise.Tests.XRest
     /// licence check: a customer saved from the customer screen (CustomerUI) and applied to the
     /// sale as the customer chooser applies it (MainWindow.SetCustomer): the order sent to the open
     /// table (ENVIA) carries it on the lines the bill is made of; a delivery order taken as the
-    /// delivery screen (DeliveryUI) takes it.
+    /// delivery screen (DeliveryUI) takes it; the customers' liquidation warning and statement.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class DeliveryAndCustomerJobTests : IDisposable
