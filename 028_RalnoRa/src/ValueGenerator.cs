@@ -5,17 +5,18 @@ namespace RalnoRa
     public static class ValueGenerator
     {
         /// <summary>
-        /// Joins unpadded hour, minute, second and millisecond, so 9:05:07.042 gives 95742. The
-        /// largest value, 235959999, fits in Int32.
+        /// Joins hour, minute, second and millisecond of one reading of the clock, the last three
+        /// padded, so 9:05:07.042 gives 90507042. The largest value, 235959999, fits in Int32.
         /// </summary>
         public static int GetUniqueId()
         {
             string id = "";
+            DateTime now = DateTime.Now;
             
-            string hour = DateTime.Now.Hour.ToString();
-            string min = DateTime.Now.Minute.ToString();
-            string sec = DateTime.Now.Second.ToString();
-            string ms = DateTime.Now.Millisecond.ToString();
+            string hour = now.Hour.ToString();
+            string min = now.Minute.ToString("00");
+            string sec = now.Second.ToString("00");
+            string ms = now.Millisecond.ToString("000");
 
             id = hour + min + sec + ms;
 

@@ -106,5 +106,22 @@ namespace Enterprise.Tests.Core
             Assert.Equal(1, runs);
             Assert.Equal(ProcessStatus.Finish, process.Status);
         }
+
+        /// <summary>
+        /// ValueGenerator's id is the time of its call read as one number (hour, then minutes, seconds and
+        /// milliseconds in their full width): over a second of calls each id lies between the clock before and after it.
+        /// </summary>
+        [Fact]
+        public void AGeneratedIdIsTheTimeOfItsCall()
+        {
+            DateTime end = DateTime.Now.AddSeconds(1.1);
+            for (DateTime before = DateTime.Now; before < end; before = DateTime.Now)
+            {
+                int id = RalnoRa.ValueGenerator.GetUniqueId();
+                DateTime after = DateTime.Now;
+                if (after.Date == before.Date)
+                    Assert.InRange(id, int.Parse(before.ToString("Hmmssfff")), int.Parse(after.ToString("Hmmssfff")));
+            }
+        }
     }
 }
