@@ -536,10 +536,9 @@ namespace XRest
                 // in the same place on both sides.
                 writer.WriteElementString("type", ((int) ts.Type).ToString());
                 writer.WriteElementString("path", ts.Path);
-                // Written by the short time format of the current culture; LoadXml reads it back
-                // by character position, so this only round-trips where that format is two-digit
-                // hours, a separator, and two-digit minutes.
-                writer.WriteElementString("time", ts.RunAtTime.ToShortTimeString());
+                // Written as HH:mm in any culture, since LoadXml reads it back by character
+                // position: two-digit hours, a separator, and two-digit minutes.
+                writer.WriteElementString("time", ts.RunAtTime.ToString("HH':'mm"));
                 if (ts.Type == TimedScriptBE.RunType.SpecificDays)
                 {
                     writer.WriteElementString("mon", ts.RunOnDay[0].ToString());

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -69,6 +71,58 @@ namespace Enterprise.Tests.XRestTray
                 }
                 finally
                 {
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(root, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A script added as "daily at 23:00" under a culture whose short time has 12 hours (en-US) is read back at
+        /// 23:00 when the Config window opens again.
+        /// </summary>
+        [Fact]
+        public void DailyScriptIsReadBackAtItsHourUnderATwelveHourCulture()
+        {
+            string previous = Directory.GetCurrentDirectory();
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            string root = Path.Combine(Path.GetTempPath(), "xrest-tray-" + Guid.NewGuid().ToString("N"));
+            using (new SalesDatabase())
+            {
+                try
+                {
+                    IniFile.Save();
+                    string bin = Directory.CreateDirectory(Path.Combine(root, "bin", "debug")).FullName;
+                    Application.Init();
+                    foreach (string icon in new[] { "skins/Base/system/controls/add.png", "skins/Base/system/controls/delete_r.png", "common/icon/xdrest.ico" })
+                    {
+                        string file = Path.Combine(root, "images", icon);
+                        Directory.CreateDirectory(Path.GetDirectoryName(file));
+                        new Gdk.Pixbuf(Gdk.Colorspace.Rgb, true, 8, 32, 32).Save(file, "png");
+                    }
+                    Directory.SetCurrentDirectory(bin);
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+
+                    var window = new BriroTraDg();
+                    var form = (Fixed)window.Child;
+                    form.Children.OfType<Entry>().First().Text = Path.Combine(root, "nightly.cs");
+                    form.Children.OfType<ComboBox>().First().Active = 0;  // daily, at the 23:00 shown
+                    var buttons = form.Children.OfType<Button>().Where(b => !(b is CheckButton)).ToArray();
+                    buttons[1].Click();
+
+                    var again = new BriroTraDg();
+                    Func<Widget, IEnumerable<Widget>> all = null;
+                    all = w => new[] { w }.Concat(w is Container c ? c.Children.SelectMany(all) : Enumerable.Empty<Widget>());
+                    Assert.Equal(23, Assert.Single(all(again).OfType<ScriptItemWT>()).Item.RunAtTime.Hour);
+
+                    ((Fixed)again.Child).Children.OfType<Button>().Where(b => !(b is CheckButton)).ElementAt(2).Click();
+                    buttons[2].Click();
+                    again.Destroy();
+                    window.Destroy();
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
                     Directory.SetCurrentDirectory(previous);
                     Directory.Delete(root, true);
                 }
