@@ -164,9 +164,9 @@ namespace RalnoRa.Utils {
                 }
             }
 
-            // Short date and time formats depend on culture and can contain '/' or ':', which are
-            // not valid in Windows file names.
-            string fileName = Path.Combine(Constant.PathLog, string.Format("Dump_{0}-{1}.log", DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString()));
+            // Date and time in fixed digits: the culture's short formats can contain '/' or ':',
+            // which are not valid in file names.
+            string fileName = Path.Combine(Constant.PathLog, string.Format("Dump_{0:yyyyMMdd}-{0:HHmm}.log", DateTime.Now));
             File.AppendAllText(fileName, stringBuilder.ToString());
             return fileName;
         }
