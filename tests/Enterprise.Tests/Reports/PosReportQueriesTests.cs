@@ -202,6 +202,35 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The customer's detailed balance (CustomerDetailedBalanceSyvoVan) of today from 09:00 to 12:00: the sale (10.00)
+        /// on the customer's account registered at 10:00 is reported.
+        /// </summary>
+        [Fact]
+        public void CustomerDetailedBalanceKeepsTheMovementsOfItsHours()
+        {
+            DateTime from = SyvoVanBase.InitialDate, to = SyvoVanBase.FinalDate;
+            Sale(("A", 1m, 0m));
+            Db.CurrentDatabase.ExecuteCommand("UPDATE CheckingAccountCustomers SET RegisterDate = @p_moment;", Db.CurrentDatabase.CreateParameter("@p_moment", DateTime.Today.AddHours(10)));
+            try
+            {
+                var report = new CustomerDetailedBalanceSyvoVan();
+                report.VerifyParameters();
+                List<ReportParameter> parameters = report.ParameterGroups.SelectMany(g => g.Parameters).ToList();
+                parameters.Single(p => p.Name == "Customer").SetParameterValue("C1", true);
+                parameters.Single(p => p.Name == "InitialTime").SetParameterValue(DateTime.Today.AddHours(9), true);
+                parameters.Single(p => p.Name == "FinalTime").SetParameterValue(DateTime.Today.AddHours(12), true);
+                report.Refresh();
+                DataRow day = report.ValuesTable.Rows.Cast<DataRow>().FirstOrDefault();
+                Assert.True(day != null && Convert.ToDecimal(day["Total"]) == 10m, report.ValuesTable.Rows.Count + " rows");
+            }
+            finally
+            {
+                SyvoVanBase.InitialDate = from;
+                SyvoVanBase.FinalDate = to;
+            }
+        }
+
+        /// <summary>
         /// The totals per zone report (TotalPerSoneSyvoVan) of a sale (10.00) on table 5 of a zone stored without a name
         /// gives the day's total.
         /// </summary>
