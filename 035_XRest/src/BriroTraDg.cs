@@ -348,8 +348,8 @@ namespace XRest
             if (string.IsNullOrEmpty(_txScript.Text)) return;            
             int j;
             // Same positional parse as in LoadXml: "23:00" yields hour 23 and minute 0. Text
-            // shorter than five characters throws from Substring instead of returning.
-            if (!Int32.TryParse(_txTime.Text.Substring(0, 2), out j))
+            // shorter than five characters returns as unreadable.
+            if (_txTime.Text.Length < 5 || !Int32.TryParse(_txTime.Text.Substring(0, 2), out j))
             {
                 return;
             }            

@@ -128,5 +128,51 @@ namespace Enterprise.Tests.XRestTray
                 }
             }
         }
+
+        /// <summary>
+        /// A time typed as the hour alone ("12") adds nothing and ends nothing (a Gtk callback that throws ends the tool).
+        /// </summary>
+        [Fact]
+        public void ATimeTypedAsTheHourAloneEndsNothing()
+        {
+            string previous = Directory.GetCurrentDirectory();
+            string root = Path.Combine(Path.GetTempPath(), "xrest-tray-" + Guid.NewGuid().ToString("N"));
+            var faults = new List<string>();
+            GLib.UnhandledExceptionHandler caught = e => { faults.Add(e.ExceptionObject.ToString()); e.ExitApplication = false; };
+            using (new SalesDatabase())
+            {
+                try
+                {
+                    IniFile.Save();
+                    string bin = Directory.CreateDirectory(Path.Combine(root, "bin", "debug")).FullName;
+                    Application.Init();
+                    foreach (string icon in new[] { "skins/Base/system/controls/add.png", "skins/Base/system/controls/delete_r.png", "common/icon/xdrest.ico" })
+                    {
+                        string file = Path.Combine(root, "images", icon);
+                        Directory.CreateDirectory(Path.GetDirectoryName(file));
+                        new Gdk.Pixbuf(Gdk.Colorspace.Rgb, true, 8, 32, 32).Save(file, "png");
+                    }
+                    Directory.SetCurrentDirectory(bin);
+                    GLib.ExceptionManager.UnhandledException += caught;
+
+                    var window = new BriroTraDg();
+                    var form = (Fixed)window.Child;
+                    var entries = form.Children.OfType<Entry>().ToArray();
+                    entries[0].Text = Path.Combine(root, "noon.cs");
+                    entries[1].Text = "12";
+                    form.Children.OfType<ComboBox>().First().Active = 0;  // daily
+                    form.Children.OfType<Button>().Where(b => !(b is CheckButton)).ElementAt(1).Click();
+                    Assert.False(File.Exists(Path.Combine(bin, "config.xml")));
+                    window.Destroy();
+                }
+                finally
+                {
+                    GLib.ExceptionManager.UnhandledException -= caught;
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(root, true);
+                }
+            }
+            Assert.True(faults.Count == 0, string.Join("\n", faults));
+        }
     }
 }
