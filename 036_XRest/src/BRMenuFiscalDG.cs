@@ -433,7 +433,7 @@ namespace XRest
             if (ValidateDate())
             {
                 OpenSerialPort();
-                this.returnCommand = BRPrinter.NotaFiscalPaulista(PrinterDriver, calendarInitial.CurrentDate, calendarFinal.CurrentDate);
+                this.returnCommand = BRPrinter.CupomMania(PrinterDriver, calendarInitial.CurrentDate, calendarFinal.CurrentDate);
                 entryReturn.Text = BRPrinter.FormatReturn(PrinterDriver, this.returnCommand);
                 CloseSerialPort();
             }

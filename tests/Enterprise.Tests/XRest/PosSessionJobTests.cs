@@ -758,6 +758,32 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The fiscal menu (BRMenuFiscalDG) of a POS whose bills print on a Daruma fiscal printer: its Cupom Mania button, on
+        /// the period of today that the menu opens with, has the printer make its Cupom Mania file and no Nota Fiscal Paulista one.
+        /// </summary>
+        [Fact]
+        public void FiscalMenusCupomManiaButtonMakesThePrintersCupomManiaFile()
+        {
+            List<XConfigDocumentsPrintersBE> printers = GlobalVars.GlobalListPrintersFCONTA;
+            string ecf = Constant.PathECF;
+            Constant.PathECF = Path.Combine(_pages, "docECF") + Path.DirectorySeparatorChar;
+            GlobalVars.GlobalListPrintersFCONTA = new List<XConfigDocumentsPrintersBE> { new XConfigDocumentsPrintersBE { PrinterDriver = "DARUMAFB" } };
+            var menu = new BRMenuFiscalDG("Menu Fiscal", null, DialogFlags.Modal);
+            try
+            {
+                Widgets(menu).OfType<Button>().Single(b => b.Label == "Cupom Mania").Click();
+                Assert.True(File.Exists(Constant.PathECF + "CupomMania_DARUMA"), string.Join(",", Directory.GetFiles(Constant.PathECF)));
+                Assert.False(File.Exists(Constant.PathECF + "NFPaulista_DARUMA"));
+            }
+            finally
+            {
+                menu.Destroy();
+                GlobalVars.GlobalListPrintersFCONTA = printers;
+                Constant.PathECF = ecf;
+            }
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
