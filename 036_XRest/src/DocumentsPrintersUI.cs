@@ -459,8 +459,7 @@ namespace XRest {
                         this._printerControl.Insert(_tmp);
                     }
                 } else {
-                    // Entries that do not match are written back unchanged, apart from
-                    // SaveDocuments.
+                    // Entries that do not match are written back unchanged.
                     _tmp.Id = 0;
                     _tmp.FunctionName = _cloneList[i].FunctionName;
                     _tmp.PrinterId = _cloneList[i].PrinterId;
@@ -471,7 +470,7 @@ namespace XRest {
                     _tmp.PrinterDriver = _cloneList[i].PrinterDriver;
                     _tmp.PrinterPort = _cloneList[i].PrinterPort;
                     _tmp.PrinterDriverId = _cloneList[i].PrinterDriverId;
-                    _tmp.SaveDocuments = this.chkSaveDocuments.Value;
+                    _tmp.SaveDocuments = _cloneList[i].SaveDocuments;
 
                     for (int j = 0; j < _tmp.NumberCopiesHolder; j++) {
                         this._printerControl.Insert(_tmp);

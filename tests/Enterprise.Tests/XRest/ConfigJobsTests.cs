@@ -451,6 +451,33 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The printers of the invoice type (DocumentsPrintersUI) on terminal 1's bill printer: a.dok, whose documents are saved
+        /// too, and b.dok, whose are not. B.dok's row activated and saved with three copies leaves a.dok saving its documents.
+        /// </summary>
+        [Fact]
+        public void PrinterOfADocumentTypeSavedLeavesTheOtherPrintersSavingOfDocuments()
+        {
+            int code = RalnoRa.Business.PrinterFixedBO.GetInstance().GetPrinterCode(1, "FCONTA_N");
+            _db.Context.ExecuteCommand("INSERT INTO XConfigPrinters (Id, ConfigId, Driver, Port, ReportConfiguration, UsePrinter, InvertPrinting, Terminal, DriverId) VALUES (" + code + ", 1, 'EPSONTM', 'bill', '', 1, 0, 1, 1);");
+            XConfigDocumentsTypesBE invoice = new DocumentTypeProvider().Get("FT");
+            var printers = new RalnoRa.Data.Providers.DocumentsPrintersProvider(_db.Context);
+            foreach (var (report, save) in new[] { ("A.DOK", true), ("B.DOK", false) })
+                printers.Insert(new XConfigDocumentsPrintersBE { FunctionName = "FCONTA_N", FunctionParameter = invoice.Id.ToString(), PrinterId = code, TerminalId = 1, Report = report,
+                    PrinterDriver = "EPSONTM", PrinterDriverId = Array.IndexOf(GlobalVars.KitchenPrintersDriversList, "EPSONTM"), PrinterPort = "bill", SaveDocuments = save });
+            OnPosScreens(pos =>
+            {
+                var screen = new global::XRest.DocumentsPrintersUI(pos, invoice);
+                var grid = PosSessionJobTests.Field<global::DalnoTo.DataGridList<XConfigDocumentsPrintersBE>>(screen, "_datagridPrinters");
+                Activate(grid, grid.DocumentList.Single(p => p.Report == "B.DOK"));
+                PosSessionJobTests.Field<global::XRest.EntryXD>(screen, "txtCopies").Text = "3";
+                PosSessionJobTests.Field<global::XRest.XDctrButtonWT>(screen, "buttonSavePrinter").Click();
+                screen.Destroy();
+            });
+            Assert.Equal(new[] { "A.DOK 1 True", "B.DOK 3 False" },
+                printers.GetDocumentsPrinters("FCONTA_N", invoice.Id.ToString(), 1).OrderBy(p => p.Report).Select(p => p.Report + " " + p.NumberCopiesHolder + " " + p.SaveDocuments));
+        }
+
+        /// <summary>
         /// The job on the POS's screens (the shipped images, the skin), with a window as their parent; a Gtk callback that
         /// throws (which ends the POS) fails the test.
         /// </summary>
