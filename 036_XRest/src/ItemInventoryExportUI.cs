@@ -393,7 +393,7 @@ namespace XRest
 			if(fc.Run() == (int)ResponseType.Ok)
 			{
 				// The chooser selects a folder only; the default file name is appended to it.
-				entryFile.Text = fc.CurrentFolder + System.IO.Path.DirectorySeparatorChar + _xlsFile;
+				entryFile.Text = fc.Filename + System.IO.Path.DirectorySeparatorChar + _xlsFile;
 			}
 			fc.Destroy ();
 		}

@@ -135,6 +135,55 @@ namespace Enterprise.Tests.XRest
             }
         }
 
+        /// <summary>
+        /// The inventory export window (ItemInventoryExportUI): in its folder chooser, browsing a folder, the folder "stock"
+        /// in it highlighted and Open pressed puts the sheet's file in "stock".
+        /// </summary>
+        [Fact]
+        public void InventoryExportFileGoesInTheFolderHighlightedInTheChooser()
+        {
+            string images = Constant.PathImage, parent = Path.Combine(Path.GetTempPath(), "xrest-export-" + Guid.NewGuid().ToString("N"));
+            string stock = Directory.CreateDirectory(Path.Combine(parent, "stock")).FullName;
+            using (new SalesDatabase())
+            {
+                Constant.PathImage = Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images") + Path.DirectorySeparatorChar;
+                global::XRest.ItemInventoryExportUI export = null;
+                try
+                {
+                    Gtk.Application.Init();
+                    global::XRest.SkinBO.GetInstance().LoadSkin();
+                    export = new global::XRest.ItemInventoryExportUI(new Gtk.Window("POS"));
+                    // The chooser runs modally: it is answered from the main loop once it has read the folder.
+                    GLib.Timeout.Add(100, () =>
+                    {
+                        Gtk.FileChooserDialog chooser = Gtk.Window.ListToplevels().OfType<Gtk.FileChooserDialog>().SingleOrDefault(w => w.Visible);
+                        if (chooser == null)
+                            return true;
+                        chooser.SetCurrentFolder(parent);
+                        GLib.Timeout.Add(1000, () =>
+                        {
+                            chooser.SelectFilename(stock);
+                            GLib.Timeout.Add(500, () =>
+                            {
+                                chooser.Respond(Gtk.ResponseType.Ok);
+                                return false;
+                            });
+                            return false;
+                        });
+                        return false;
+                    });
+                    PosSessionJobTests.Field<global::XRest.XDctrButtonWT>(export, "buttonFind").Click();
+                    Assert.Equal(stock, Path.GetDirectoryName(PosSessionJobTests.Field<global::XRest.EntryXD>(export, "entryFile").Text));
+                }
+                finally
+                {
+                    export?.Destroy();
+                    Constant.PathImage = images;
+                    Directory.Delete(parent, true);
+                }
+            }
+        }
+
         [Fact]
         public void InventoryImportCreatesTheInventoryDocumentTypeWhenNoneExists()
         {
