@@ -102,11 +102,11 @@ namespace XRest
             ResetDuplicateItemChanges();
 
             bool unitExist = false;
-            // This is a substring match, so a typed unit "KG" counts as existing when some unit is
-            // named "KGS". In that case no new unit is created.
+            // The typed unit counts as existing only when a unit has exactly that name, as the
+            // lookup below finds it; otherwise it is created.
             foreach (ItemUnitBE unit in _unitList)
             {
-                if (unit.Description.Contains(cmbUnitOfSale.ActiveText))
+                if (unit.Description == cmbUnitOfSale.ActiveText)
                 {
                     unitExist = true;
                 }
@@ -403,10 +403,9 @@ namespace XRest
 
             _currentItem.GroupId = _tree.Active;
 
-            // Units are looked up by exact description, whereas the existence check above used a
-            // substring match. A description with no exact match makes FirstOrDefault return null,
-            // and reading Id then throws. No capacity unit chosen (none was stored when the form
-            // opened) leaves the item without one.
+            // Units are looked up by exact description, as the existence check above created any
+            // that was missing. No capacity unit chosen (none was stored when the form opened)
+            // leaves the item without one.
             if (_unitList.Count != 0)
             {
                 _currentItem.UnitOfSale = _unitList.FirstOrDefault(a => a.Description == cmbUnitOfSale.ActiveText).Id;

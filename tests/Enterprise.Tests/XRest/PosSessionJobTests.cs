@@ -287,6 +287,25 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// With the unit Chavena stored, an item saved on the unit typed Cha (a part of that name) is saved on a new unit
+        /// Cha, which the form creates.
+        /// </summary>
+        [Fact]
+        public void UnitTypedAsAPartOfAStoredUnitsNameIsCreated()
+        {
+            new RalnoRa.Data.ItemUnitProvider().Save(new ItemUnitBE { Id = 1, Description = "Chavena", ShortName = "Cha" }, true);
+            var form = new ItemUI(StartPos());
+            Field<Entry>(form, "txtKeyId").Text = "CHA";
+            Field<Entry>(form, "txtDescription").Text = "Cha";
+            Field<ComboBoxXD>(form, "_tree").Active = 1;
+            Field<ComboBoxXD>(form, "cmbTax").Active = 0;
+            Widgets(Field<ComboBoxXD>(form, "cmbUnitOfSale")).OfType<EntryXD>().Single().Text = "Cha";
+            Field<XDctrButtonWT>(form, "buttonSave").Click();
+
+            Assert.Equal("Cha", new RalnoRa.Data.ItemUnitProvider().Get(new RalnoRa.Data.ItemProvider().Get("CHA")?.UnitOfSale ?? 0)?.Description);
+        }
+
+        /// <summary>
         /// The currencies' form saves a new currency with its date as the form shows it (today).
         /// </summary>
         [Fact]
