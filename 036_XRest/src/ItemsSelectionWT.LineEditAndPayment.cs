@@ -140,7 +140,7 @@ namespace XRest
 						{
 							if (documentController.VirtualTotal > 0)
 							{
-								newStatus = BoardStatus.Free;
+								newStatus = BoardStatus.WithSales;
 								szao.Status = Convert.ToInt32(newStatus);
 								szao.Total = documentController.VirtualTotal;
 							}

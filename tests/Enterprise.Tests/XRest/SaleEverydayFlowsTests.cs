@@ -39,6 +39,20 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(2m, sale.documentController.GetList().Single(b => b.ItemKeyId == "B").RetailPrice);
         }
 
+        /// <summary>B's price typed 2 on the keypad (TROCA_PRECO): table 1 is stored occupied with its total of 12.00.</summary>
+        [Fact]
+        public void LinePriceChangedLeavesTheTableOccupiedWithItsTotal()
+        {
+            PosWindow main = TableWithTwoItems();
+            _answer = w => w is KeyboardDG keypad ? () => Type(keypad, "2") : (System.Action)null;
+            ItemsSelectionWT sale = main.itemsSelectionWT;
+            sale.dataGridListView.SelectedRow = sale.documentController.GetList().FindIndex(b => b.ItemKeyId == "B");
+            Press(main, "TROCA_PRECO");
+
+            System.Data.DataRow table = _db.Context.GetDataTable("SELECT Status, Total FROM XConfigSaleZonesAreaObjects WHERE Id = 1;").Rows[0];
+            Assert.Equal(((int)BoardStatus.WithSales, 12m), (Convert.ToInt32(table["Status"]), Convert.ToDecimal(table["Total"])));
+        }
+
         /// <summary>DIVCONTA in two equal parts, each paid in cash with 10.00 on the change dialog: two invoice-receipts of 7.50.</summary>
         [Fact]
         public void BillSplitEquallyIsPaid()
