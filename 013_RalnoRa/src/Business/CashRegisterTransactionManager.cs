@@ -48,7 +48,7 @@ namespace RalnoRa.Business
             Sale = 5,
 
             Closure = 6,
-            PAYMENT = Sale
+            PAYMENT = MoneyOut
         }
         
         public BusinessAccountFlowResponse Transact(CROperation operation, decimal amount, string comments, BusinessAccount cashierAccount = null, PaymentTypeBE paymentType = null)

@@ -166,6 +166,63 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// On cashier 1, the terminal's own, opened with 60.00, 5.00 typed on the keypad of the cash machine's payment (CASHMACHINEPAYMENT) and paid
+        /// out by the machine is booked as the cashier's cash out of 5.00.
+        /// </summary>
+        [Fact]
+        public void CashMachinePaymentIsBookedAsTheCashiersCashOut()
+        {
+            SaveCashier();
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultAccountId = 1;");
+            PosWindow main = StartPos();
+            CashierFunction cashier = main.InjectedFunctions.Select(f => f.Value).OfType<CashierFunction>().Single();
+            cashier.ExecuteFunction(ItemsSelectionWT.GetInstance(), "1");
+            CashierOpeningUI opening = Window.ListToplevels().OfType<CashierOpeningUI>().Single(w => w.Visible);
+            Widgets(opening).OfType<ComboBoxXD>().First().Active = 0;
+            Widgets(opening).OfType<EntryXD>().Single(e => e.Text == 50m.ToString("N2")).Text = "60";
+            opening.FormButtonOK.Click();
+            RalnoRa.ICashMachine previous = RalnoRa.Business.CashMachine.Current;
+            GLib.UnhandledExceptionHandler caught = e => { _messages.Add(e.ExceptionObject.ToString()); e.ExitApplication = false; };
+            GLib.ExceptionManager.UnhandledException += caught;
+            try
+            {
+                RalnoRa.Business.CashMachine.Current = new PayingMachine();
+                main.itemsSelectionWT.CASHMACHINEPAYMENT();
+                List<Widget> keypad = Widgets(Window.ListToplevels().OfType<MacEmployeeKeyboardWT>().Single(w => w.Visible));
+                foreach (string key in new[] { "5", "Enter" })
+                    keypad.OfType<KeyBoardButton>().First(b => b.Caracter == key).Click();
+            }
+            finally
+            {
+                GLib.ExceptionManager.UnhandledException -= caught;
+                RalnoRa.Business.CashMachine.Current = previous;
+            }
+
+            Assert.True(5m == Ledger(CashierMovementType.Outlet), string.Join("|", _messages));
+        }
+
+        /// <summary>A cash machine that pays out what it is asked, answering a moment later as a machine does.</summary>
+        private sealed class PayingMachine : RalnoRa.ICashMachine
+        {
+            public string DriverDescription => "test machine";
+            public RalnoRa.Framework.BasicCommand ShowConfigOperation => null;
+            public RalnoRa.Framework.BasicCommand CancellationOperation => null;
+            public RalnoRa.Framework.BasicCommand StartupOperation => null;
+            public RalnoRa.Framework.BasicCommand ShutdownOperation => null;
+            public event EventHandler<RalnoRa.PosDevices.ResponseArgs> ResponseReceived;
+            public event EventHandler<RalnoRa.PosDevices.CROperationArgs> CashRegisterOperationReceived { add { } remove { } }
+
+            public string RequestSaleWithValue(decimal value, RalnoRa.Data.DbUniversal dbContext = null) => throw new NotSupportedException();
+
+            public string RequestPaymentWithValue(decimal value)
+            {
+                string id = Guid.NewGuid().ToString();
+                System.Threading.Tasks.Task.Delay(100).ContinueWith(t => ResponseReceived?.Invoke(this, new RalnoRa.PosDevices.ResponseArgs { SuccessfullOperation = true, OperationIdentifier = id, TotalPaidOut = value }));
+                return id;
+            }
+        }
+
+        /// <summary>
         /// The card total that the cashier closing prefills (CashierClosingUI, from TefTransactionDetailProvider's totals
         /// per payment type): a card payment of 30.00 that took two TEF transactions counts once.
         /// </summary>
