@@ -43,9 +43,9 @@ namespace XRest
 					itemWT = new MenuListItemWT (false,item);
                 else
 				    itemWT = new MenuListItemWT (true,item);
-				// Each row starts with a quantity of one, set as text on the row's Quantity
+				// Each row shows its composition's quantity, set as text on the row's Quantity
 				// widget.
-				itemWT.Quantity.Text = "1";
+				itemWT.Quantity.Text = item.MenuQuantity.ToString();
 				itemList.Add (itemWT);
 			}
 		}
