@@ -78,10 +78,9 @@ namespace XRest
             var batchProv = new RalnoRa.Data.Providers.GDPREntityConsentmentBatchProvider();
             var batch = batchProv.Get(response.BatchId);
 
-            // The answers come from the first loaded response with this batch id, not necessarily
-            // the selected row, so if two responses share a batch both show the first one's
-            // answers. Bitwise.GetValues splits the summed value, e.g. 5 gives keys 1 and 4.
-            var valuesSelected = RalnoRa.Utils.Bitwise.GetValues(this._answers.FirstOrDefault(x => x.BatchId == batch.BatchId).Answers);
+            // The answers are the selected response's. Bitwise.GetValues splits the summed value,
+            // e.g. 5 gives keys 1 and 4.
+            var valuesSelected = RalnoRa.Utils.Bitwise.GetValues(response.Answers);
 
             foreach (var question in batch.Questions)
             {

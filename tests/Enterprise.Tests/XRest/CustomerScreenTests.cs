@@ -106,6 +106,28 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(new[] { "C2" }, Filter(customers, "DateOfBirth", "greaterthan", "1990-01-01", ""));
         }
 
+        /// <summary>
+        /// A customer's consent responses (GDPRShowResponse) to one batch, Marketing (1) agreed earlier and Profiling (2)
+        /// later: the earlier one selected ticks its own answer, Marketing, and not the later one's.
+        /// </summary>
+        [Fact]
+        public void ConsentResponseSelectedShowsItsOwnAnswers()
+        {
+            IPersonalDataHolder customer = GlobalVars.GlobalListEntity.Single(e => e.KeyId == "C1");
+            string batch = RalnoRa.Framework.SensitiveDataManager.CreateNewConsentmentBatchId(new Dictionary<int, string> { { 1, "Marketing" }, { 2, "Profiling" } }, "");
+            var responses = new RalnoRa.Data.Providers.GDPREntityConsentmentResponseProvider();
+            responses.Save(new GDPREntityConsentmentResponse { BatchId = batch, EntityId = customer.EntityId, ResponseDate = DateTime.Now.AddDays(-1), Type = GDPRConsentPaths.ManualScanned, Answers = 1 });
+            responses.Save(new GDPREntityConsentmentResponse { BatchId = batch, EntityId = customer.EntityId, ResponseDate = DateTime.Now, Type = GDPRConsentPaths.SMS, Answers = 2 });
+
+            var screen = new GDPRShowResponse(null, customer);
+            var list = Field<DataGridList<GDPREntityConsentmentResponse>>(screen, "_grid");
+            list.SelectedRow = list.DocumentList.FindIndex(r => r.Answers == 1);
+
+            List<CheckButton> answers = Widgets(Field<VBox>(screen, "_rightVBox")).OfType<CheckButton>().ToList();
+            Assert.Equal(new[] { "1" }, answers.Where(c => c.Active).Select(c => c.Name));
+            screen.Destroy();
+        }
+
         private static IEnumerable<string> Filter(List<Entity> customers, string property, string condition, string from, string to)
         {
             var filter = new FilterRuleUI<Entity>(null, customers, customers[0], typeof(Entity).GetProperty("City"));
