@@ -190,7 +190,7 @@ public partial class MainWindow : Gtk.Window
             }
 
             int employeeNumberOnTable;
-            if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE.ExclusiveBoards)
+            if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE?.ExclusiveBoards == true)
             {
                 employeeNumberOnTable = tableManager.VerifiyBoardExclusivity(boardNumber);
                 // Exclusivity is compared with this terminal's number; 0 or less means nobody

@@ -247,7 +247,7 @@ namespace RalnoRa.Business
         {
             // Exclusive boards give permanent locks unless this is XDPoS with unlimited tables;
             // that case falls through and may still get temporary locks when TorleDor is active.
-            if (GlobalVars.GlobalXConfigBE.ExclusiveBoards)
+            if (GlobalVars.GlobalXConfigBE?.ExclusiveBoards == true)
             {
                 if (!IniFile.TerminalConfiguration.UnlimitedNumberTables || SolroMex.XDProgram != XDProg.XDPoS)
                 {

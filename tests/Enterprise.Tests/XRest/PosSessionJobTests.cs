@@ -270,6 +270,21 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A table chosen while the configuration is not loaded (MainWindow.SetBoardNumber, which loads it then) is opened,
+        /// and the configuration loaded.
+        /// </summary>
+        [Fact]
+        public void TableChosenBeforeTheConfigurationIsLoadedIsOpened()
+        {
+            PosWindow main = StartPos();
+            GlobalVars.GlobalXConfigBE = null;
+
+            Assert.True(main.SetBoardNumber(2));
+            Assert.Equal(2, GlobalVars.GlobalBoardNumber);
+            Assert.NotNull(GlobalVars.GlobalXConfigBE);
+        }
+
+        /// <summary>
         /// The IfThenPay plug-in (021) in plugins/ beside the POS is composed at its start and its
         /// entry point started (Init); without the licence module it adds no reference service.
         /// </summary>
