@@ -175,12 +175,12 @@ namespace XRest
                     }
                     else
                     {
-                        // On Retry the flags are cleared after Connect, so a failure during
+                        // On Retry the flags are cleared before Connect, so a failure during
                         // reconnecting can raise the event again and show the question anew.
-                        RalnoRa.Data.Db.Connect();
                         Utils.GlobalVars.ShowingOfflineMessage = false;
 
                         FCONTA_FLAG = false;
+                        RalnoRa.Data.Db.Connect();
                     }
 
                 }

@@ -285,6 +285,52 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The database lost (MainWindow's handler of Db.ConnectionRetriesExceeded) asks to go offline or retry; Retry
+        /// while the server still refuses the connection asks again, and Retry once it answers ends the questions.
+        /// </summary>
+        [Fact]
+        public void RetryThatFailsToReconnectAsksAgain()
+        {
+            PosWindow main = StartPos();
+            // Only this POS's handler: those of the POS windows of earlier tests stay subscribed to the event.
+            var handlers = typeof(RalnoRa.Data.Db).GetField("connectionRetriesExceededHandler", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            object subscribed = handlers.GetValue(null);
+            var lost = (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), main, "CurrentDatabase_ConnectionRetriesExceeded");
+            handlers.SetValue(null, lost);
+            RalnoRa.Data.DbUniversal database = RalnoRa.Data.Db.CurrentDatabase;
+            // A server that refuses the connection.
+            RalnoRa.Data.Db.CurrentDatabase = new RalnoRa.Data.DbUniversal(DbTypes.MYSQL, "root", "", "xd", "127.0.0.1", 1, "");
+            string question = Localization.Language.Translate(38606);
+            // The questions shown, seen in each turn of the main loop before they are answered.
+            var asked = new HashSet<Window>();
+            uint seeing = GLib.Idle.Add(() =>
+            {
+                asked.UnionWith(Window.ListToplevels().Where(w => w.Visible && Widgets(w).OfType<Label>().Any(l => l.Text == question)));
+                return true;
+            });
+            try
+            {
+                lost(null, EventArgs.Empty);
+                for (DateTime until = DateTime.Now.AddSeconds(10); asked.Count == 0 && DateTime.Now < until; )
+                    Application.RunIteration();
+                RalnoRa.Data.Db.CurrentDatabase = database;
+                for (DateTime until = DateTime.Now.AddSeconds(3); DateTime.Now < until; )
+                    Application.RunIteration();
+
+                Assert.Equal(2, asked.Count);
+                Assert.False(GlobalVars.ShowingOfflineMessage);
+            }
+            finally
+            {
+                GLib.Source.Remove(seeing);
+                RalnoRa.Data.Db.CurrentDatabase = database;
+                handlers.SetValue(null, subscribed);
+                GlobalVars.ShowingOfflineMessage = false;
+                PosWindow.FCONTA_FLAG = false;
+            }
+        }
+
+        /// <summary>
         /// The IfThenPay plug-in (021) in plugins/ beside the POS is composed at its start and its
         /// entry point started (Init); without the licence module it adds no reference service.
         /// </summary>
