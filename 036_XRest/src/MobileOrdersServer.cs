@@ -240,11 +240,11 @@ namespace XRest
                                                     inbox.AddRange(MobileEntitiesProvider.NotifyOfItemsChanges());
                                                 }
 
-                                                sendResponse(PostActionMessage.GetSyncSuccessMessage(mobileSyncVersion, inbox));
+                                                bool sent = sendResponse(PostActionMessage.GetSyncSuccessMessage(mobileSyncVersion, inbox));
 
                                                 foreach (InboxBE message in inbox)
                                                 {
-                                                    if (message.MessageType == InboxBE.InboxMessageType.XDOrders)
+                                                    if (sent && message.MessageType == InboxBE.InboxMessageType.XDOrders)
                                                     {
                                                         inboxProvider.Delete(message);
                                                     }
@@ -322,11 +322,11 @@ namespace XRest
 
                                     DeliverableMessage responseMessage = responsePostMessage.MakeDeliverable();
 
-                                    sendResponse(responseMessage.PrepMessage);
+                                    bool sent = sendResponse(responseMessage.PrepMessage);
 
                                     foreach (InboxBE message in inbox)
                                     {
-                                        if (message.MessageType == InboxBE.InboxMessageType.XDOrders)
+                                        if (sent && message.MessageType == InboxBE.InboxMessageType.XDOrders)
                                         {
                                             inboxProvider.Delete(message);
                                         }
@@ -583,7 +583,7 @@ namespace XRest
             }
         }
 
-        private static void sendResponse(string responseContent)
+        private static bool sendResponse(string responseContent)
         {
             NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.OrdersResponseSent, responseContent);
 
@@ -594,6 +594,7 @@ namespace XRest
                 try
                 {
                     Stream.Write(sendBytes, 0, sendBytes.Length);
+                    return true;
                 }
                 catch (Exception e)
                 {
@@ -604,11 +605,12 @@ namespace XRest
             {
                 Log.Write("No permission to Write. (Stream.CanWrite == false!)");
             }
+            return false;
         }
 
-        private static void sendResponse(DeliverableMessage responseMessage)
+        private static bool sendResponse(DeliverableMessage responseMessage)
         {
-            sendResponse(responseMessage.PrepMessage);
+            return sendResponse(responseMessage.PrepMessage);
         }
 
     }
